@@ -24,6 +24,7 @@ namespace KNmAsnivBD.ServiceReference
         object AS_DataRequest(string ProviderName, object[] Data);
 
         [System.ServiceModel.OperationContractAttribute(Action = "http://kactus/IKNmAsnivWCF/AS_GetProviderNames", ReplyAction = "http://kactus/IKNmAsnivWCF/AS_GetProviderNamesResponse")]
+        [ServiceKnownType(typeof(object[]))]
         object AS_GetProviderNames();
 
         [System.ServiceModel.OperationContractAttribute(Action = "http://kactus/IKNmAsnivWCF/AS_GetParams", ReplyAction = "http://kactus/IKNmAsnivWCF/AS_GetParamsResponse")]
