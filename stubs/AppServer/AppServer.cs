@@ -232,7 +232,7 @@ namespace KNmAsnivBD.AppServer
     class ComportamientoServidor : IServiceBehavior, IErrorHandler, IDispatchMessageInspector
     {
         readonly TimeSpan inactividad;
-        readonly Dictionary<IContextChannel, Timer> relojes = new Dictionary<IContextChannel, Timer>();
+        readonly Dictionary<InstanceContext, Timer> relojes = new Dictionary<InstanceContext, Timer>();
 
         public ComportamientoServidor(TimeSpan inactividad)
         {
@@ -261,10 +261,10 @@ namespace KNmAsnivBD.AppServer
             lock (relojes)
             {
                 Timer reloj;
-                if (!relojes.TryGetValue(sesion, out reloj))
+                if (!relojes.TryGetValue(instanceContext, out reloj))
                 {
                     reloj = new Timer(estado => sesion.Abort());
-                    relojes.Add(sesion, reloj);
+                    relojes.Add(instanceContext, reloj);
                 }
                 reloj.Change(Timeout.Infinite, Timeout.Infinite);
                 return reloj;
@@ -273,7 +273,7 @@ namespace KNmAsnivBD.AppServer
 
         public void BeforeSendReply(ref Message reply, object correlationState)
         {
-            ((Timer)correlationState).Change(inactividad, TimeSpan.FromMilliseconds(-1));
+            ((Timer)correlationState).Change(inactividad, Timeout.InfiniteTimeSpan);
         }
 
         public bool HandleError(Exception error)
