@@ -1,5 +1,5 @@
 // Stand-in: the Kactus application server (KNmAsnivWCF), a whole host program that can't be had here.
-// Serves the contract IRemoteDataService of src/_bin over net.tcp under Mono, one instance per session,
+// Serves the contract IRemoteDataService of src/ServiceReference over net.tcp under Mono, one instance per session,
 // and answers every operation from what it was sent and from one in-memory SQLite database.
 // Start: mono stubs/AppServer/bin/AppServer.exe [port] [idleSeconds]   (defaults 8523 and 600)
 namespace KNmAsnivBD.AppServer
