@@ -1,9 +1,6 @@
 namespace KNmAsnivBD
 {
-    using Object = System.Object;
     using System.Runtime.InteropServices;
-    using System.Runtime.Versioning;
-    using System.ServiceModel;
 
     [Guid("BCECEC83-5197-4922-84C7-39417C2709B0")]
     [ComVisible(true)]

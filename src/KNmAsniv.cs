@@ -1,12 +1,7 @@
 namespace KNmAsnivBD
 {
-    using Object = System.Object;
-
     using System.Runtime.InteropServices;
-    using System.Runtime.Versioning;
     using System.ServiceModel;
-    using System.ServiceModel.Channels;
-    using System.ServiceModel.Description;
     using ServiceReference;
     using KactusDiscovery;
 

@@ -1,10 +1,6 @@
 namespace KNmAsnivBD.ServiceReference
 {
-    using Object = System.Object;
-    using System.Runtime.Versioning;
     using System.ServiceModel;
-    using System.ServiceModel.Channels;
-    using System.ServiceModel.Description;
     using System.CodeDom.Compiler;
 
     [ServiceContract(Namespace = "http://kactus", ConfigurationName = "ServiceReference.IKNmAsnivWCF", SessionMode = SessionMode.Required)]
