@@ -7,10 +7,10 @@ namespace KactusDiscovery
     {
         public T Channel { get; private set; }
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
             NetTcpBinding binding = new NetTcpBinding(SecurityMode.None);
-            EndpointAddress address = new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/KNmAsnivWCF");
+            EndpointAddress address = new EndpointAddress("net.tcp://" + host + ":" + port + "/KNmAsnivWCF");
             Channel = new ChannelFactory<T>(binding, address).CreateChannel();
         }
     }
