@@ -41,12 +41,9 @@ namespace KNmAsnivBD
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
-            object result;
-
             try
             {
-                result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return result ?? System.DBNull.Value;
+                return com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData) ?? System.DBNull.Value;
             }
             catch (FaultException ex)
             {
@@ -55,14 +52,12 @@ namespace KNmAsnivBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return result ?? System.DBNull.Value;
+                return com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData) ?? System.DBNull.Value;
             }
             catch (System.TimeoutException)
             {
                 InicializaServer();
-                result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return result ?? System.DBNull.Value;
+                return com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData) ?? System.DBNull.Value;
             }
             catch (System.Exception ex)// Exception inesperada
             {
@@ -417,8 +412,7 @@ namespace KNmAsnivBD
             try
             {
                 object[] dataIn = ((object[])(pDataIN));
-                int result = com.GenerarRMT(dataIn);
-                return result;
+                return com.GenerarRMT(dataIn);
             }
             catch (FaultException ex)
             {
@@ -469,12 +463,6 @@ namespace KNmAsnivBD
             object[] dataIn;
             object[] dataOut;
             int result;
-            object[] retryDataIn;
-            object[] retryDataOut;
-            int retryResult;
-            object[] timeoutDataIn;
-            object[] timeoutDataOut;
-            int timeoutResult;
 
             try
             {
@@ -490,18 +478,18 @@ namespace KNmAsnivBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                retryDataIn = ((object[])(pDataIN));
-                retryResult = com.EjecutarSQL(retryDataIn, out retryDataOut, out pStError);
-                pDataOUT = retryDataOut;
-                return retryResult;
+                dataIn = ((object[])(pDataIN));
+                result = com.EjecutarSQL(dataIn, out dataOut, out pStError);
+                pDataOUT = dataOut;
+                return result;
             }
             catch (System.TimeoutException)
             {
                 InicializaServer();
-                timeoutDataIn = ((object[])(pDataIN));
-                timeoutResult = com.EjecutarSQL(timeoutDataIn, out timeoutDataOut, out pStError);
-                pDataOUT = timeoutDataOut;
-                return timeoutResult;
+                dataIn = ((object[])(pDataIN));
+                result = com.EjecutarSQL(dataIn, out dataOut, out pStError);
+                pDataOUT = dataOut;
+                return result;
             }
             catch (System.Exception ex)// Exception inesperada
             {
